@@ -210,7 +210,7 @@ namespace OBDEVIO
         public static byte getWriteErrCode(byte[] cmd)
         {
             if( cmd[ 2] == 0x57 && cmd[ 3] == 0x45 && cmd[ 4] == 0x52 && cmd[ 5] == 0x52 )
-                if( cmd[ 6] == 0x30 || cmd[ 6] == 0x31 || cmd[ 6] == 0x32 || cmd[ 6] == 0x30 )
+                if( cmd[ 6] == 0x30 || cmd[ 6] == 0x31 || cmd[ 6] == 0x32 || cmd[ 6] == 0x33 )
                 {
                     return cmd[ 6];
                 }
