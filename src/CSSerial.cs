@@ -52,6 +52,9 @@ public class CsSerial
 
 
     System.Timers.Timer char_timer = new System.Timers.Timer();
+
+    //MonoのSerialPortはDataReceivedを発生させないため、受信をポーリングする
+    System.Timers.Timer poll_timer = new System.Timers.Timer(10);
     
         
     //Pulled out of the Component Designer, used to create our port
@@ -70,6 +73,8 @@ public class CsSerial
         connected = false;
         rcv_state = RCV_CLOSE;
         char_timer.Elapsed += new ElapsedEventHandler(charTimeout);
+        poll_timer.AutoReset = false;
+        poll_timer.Elapsed += new ElapsedEventHandler(pollTimeout);
 
     }
 
@@ -228,6 +233,16 @@ public class CsSerial
         ReceiveEvent(this, new SerialEventArgs("characterTimeout"));
     }
 
+    //Monoでの受信ポーリング（ワンショットで再設定するため重ならない）
+    private void pollTimeout(object sender, ElapsedEventArgs e)
+    {
+        if (connected && comPort.IsOpen && comPort.BytesToRead > 0)
+        {
+            receiveData(comPort, null);
+        }
+        poll_timer.Enabled = connected;
+    }
+
 
 
     //---------------------------送信-----------------------------
@@ -333,6 +348,7 @@ public class CsSerial
         comPort.RtsEnable = true;
         comPort.DtrEnable = true;
         connected = true;
+        poll_timer.Enabled = (Type.GetType("Mono.Runtime") != null);
 
         return false;
 
@@ -399,6 +415,7 @@ public class CsSerial
     public bool disConnection()
     {
 
+        poll_timer.Enabled = false;
         if (comPort != null)
         {
             comPort.RtsEnable = false;
