@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -140,16 +141,15 @@ namespace OBDEVIO
             else if (isStartup)
             {
                 isStartup = false;
-                for (int i = 0; i < Command.STARTUP_RES.Length; i++)
+                if (cmd.Take(Command.STARTUP_RES.Length).SequenceEqual(Command.STARTUP_RES))
                 {
-                    if (cmd[i] != Command.STARTUP_RES[i])
-                    {
-                        stopWrite(serial, "startup reply: " + BitConverter.ToString(cmd, 0, e.mLength));
-                        return;
-                    }
+                    serial.changePortSetting(BAUD_RATE, DATA_BITS, STOP_BITS, PARITY, FLOW);
+                    sendNextCommand(serial);
                 }
-                serial.changePortSetting(BAUD_RATE, DATA_BITS, STOP_BITS, PARITY, FLOW);
-                sendNextCommand(serial);
+                else
+                {
+                    stopWrite(serial, "startup reply: " + BitConverter.ToString(cmd, 0, e.mLength));
+                }
             }
             else if (cmd[0] == Command.CODE_ACK)
             {

@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace DeviceStub
@@ -57,7 +58,7 @@ namespace DeviceStub
                     byte[] startup = new byte[STARTUP_PROG1.Length];
                     startup[0] = (byte)b;
                     readBytes(startup, 1, startup.Length - 1);
-                    type = sameBytes(startup, STARTUP_PROG1) ? 1 : sameBytes(startup, STARTUP_PROG2) ? 2 : 0;
+                    type = startup.SequenceEqual(STARTUP_PROG1) ? 1 : startup.SequenceEqual(STARTUP_PROG2) ? 2 : 0;
                     if (type != 0)
                     {
                         // 起動ごとに消去された状態から始める
@@ -183,18 +184,6 @@ namespace DeviceStub
                 offset += n;
                 count -= n;
             }
-        }
-
-        static bool sameBytes(byte[] a, byte[] b)
-        {
-            for (int i = 0; i < b.Length; i++)
-            {
-                if (a[i] != b[i])
-                {
-                    return false;
-                }
-            }
-            return true;
         }
     }
 }
