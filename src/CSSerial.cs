@@ -2,6 +2,7 @@ using System;
 using System.IO.Ports;		//シリアルポート制御用
 using System.Windows.Forms; //WindowsFormの機能を使用する
 using System.Timers;
+using System.Runtime.CompilerServices;
 
 #region シリアル通信
 
@@ -78,11 +79,8 @@ public class CsSerial
 
     }
 
-    /// <summary>
-    /// This overload sets up neither recv_dat nor the timer handler, so receiveData and the
-    /// character timeout depend on the parameterless constructor.
-    /// </summary>
     public CsSerial(int port)
+        : this()
     {
         connected = false;
         rcv_state = RCV_CLOSE;
@@ -92,6 +90,7 @@ public class CsSerial
 
 
     //データ受信の関数の定義をここに記述します。
+    [MethodImpl(MethodImplOptions.Synchronized)]
     public void receiveData(object sender, SerialDataReceivedEventArgs e)  //datareceivedで受信の処理をする
     {
         Byte[] data = new Byte[RCV_BUFFER_LEN];
@@ -225,10 +224,11 @@ public class CsSerial
     }
     //Timer1のイベントハンドラ
     //(コールバック関数)
+    [MethodImpl(MethodImplOptions.Synchronized)]
     private void charTimeout(object sender, ElapsedEventArgs e)
     {
-        // Runs on a thread-pool thread, apart from receiveData, so recv_pos can change while a
-        // frame is being assembled.
+        // Runs on a thread-pool thread; synchronized with receiveData, so recv_pos is not reset
+        // while a byte is being put into the frame.
         recv_pos = 0;
         ReceiveEvent(this, new SerialEventArgs("characterTimeout"));
     }
@@ -312,7 +312,8 @@ public class CsSerial
         }
         else
         {
-            comPort.StopBits = StopBits.None;
+            // SerialPort does not accept StopBits.None; any other text gives one stop bit.
+            comPort.StopBits = StopBits.One;
         }
 
         // Any other text leaves Parity at the SerialPort default; flow is never applied.
@@ -381,7 +382,7 @@ public class CsSerial
             }
             else
             {
-                comPort.StopBits = StopBits.None;
+                comPort.StopBits = StopBits.One;
             }
 
             if (parity == "None")

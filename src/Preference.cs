@@ -107,10 +107,8 @@ public class Preference
                 {
                     continue;
                 }
-                if (Regex.IsMatch(lineString, @"^comport=") == true)
+                if (Regex.IsMatch(lineString, @"^comport=") == true && lineString != "comport=")
                 {
-                    // Unlike the other keys, an empty "comport=" is not excluded; the pattern then
-                    // does not match and the line itself becomes the port value.
                     comport = Regex.Replace(lineString, @"\w+=(.+)", "$1");
                 }
                 if (Regex.IsMatch(lineString, @"^filename1=") == true && lineString != "filename1=")

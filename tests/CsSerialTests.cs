@@ -106,5 +106,17 @@ namespace OBDEVIO.Tests
 
             Assert.Equal("characterTimeout", next().Item1);
         }
+
+        [Fact]
+        public void portConstructor_assemblesFramesAndTimesOutToo()
+        {
+            serial = new CsSerial(1);
+            serial.ReceiveEvent += (sender, e) => events.Add(Tuple.Create(e.text, e.mLength, e.mBccErr, (byte[])null));
+            open();
+            serial.changePortSetting("9600", "8", "1", "None", "None");
+            deviceSends(0x02, 0x05, (byte)'S');
+
+            Assert.Equal("characterTimeout", next().Item1);
+        }
     }
 }

@@ -60,6 +60,18 @@ namespace OBDEVIO.Tests
             Assert.False(skipped.getIntrFlsMotExist());
             Assert.True(skipped.getExtrFlsMotExist());
             Assert.Equal(0xA0000000u, skipped.getSendWriteData(0).address);
+
+            // a record running into the next block queues that block, and the last 112 bytes of
+            // the external range get a block of their own
+            MotManeger2 tails = new MotManeger2(MotFile.write(MotFile.record(3, 0x000001F0, MotFile.data(32, 1)),
+                MotFile.record(3, 0xA01FFFE0, MotFile.data(16, 7)), "S70500000000FA"));
+            tails.setIntrFlsWriteFlag(true);
+            Assert.Equal(MotManeger2.READ_RESULT_NORMAL, tails.loadMotFile());
+            Assert.Equal(5 + 16384, tails.getAllSendDataNum());
+            Assert.Equal(0x200u, tails.getSendWriteData(4).address);
+            Assert.Equal(MotFile.data(32, 1).Skip(16), tails.getSendWriteData(4).data.Take(16));
+            Assert.Equal(0xA01FFF80u, tails.getSendWriteData(5 + 16383).address);
+            Assert.Equal(MotFile.data(16, 7), tails.getSendWriteData(5 + 16383).data.Skip(96).Take(16));
         }
 
         [Theory]

@@ -49,6 +49,13 @@ namespace OBDEVIO.Tests
             Assert.Equal("COM3", pref.comport);
             Assert.Equal("", pref.filename1);
             Assert.Equal("", pref.filename2);
+
+            // an empty port keeps the default
+            Preference empty = new Preference();
+            empty.appPath = pref.appPath;
+            File.WriteAllText(empty.appPath + @"\Preference.ini", "comport=\r\n");
+            Assert.Equal("", empty.readConfigFile());
+            Assert.Equal("COM1", empty.comport);
         }
 
         [Fact]

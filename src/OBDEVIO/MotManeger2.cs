@@ -40,15 +40,14 @@ namespace OBDEVIO
         // 外部FLASH
         private const uint EXTR_FLS_START_ADDRESS = 0xa0000000;
         /// <summary>
-        /// The range is inclusive, which gives EXTR_FLS_SIZE = 0xa01fffef - 0xa0000000 + 1 =
-        /// 2097136 bytes.
+        /// The range is inclusive and ends 16 bytes short of the 2 MiB flash.
         /// </summary>
         private const uint EXTR_FLS_END_ADDRESS = 0xa01fffef;
         /// <summary>
-        /// This size is not a multiple of 128. makeSendData covers 16383 whole blocks (2097024
-        /// bytes), so image bytes from offset 2097024 on never reach a SendData block.
+        /// The whole 2 MiB, a multiple of 128, so makeSendData's 16384 blocks cover every byte of
+        /// the accepted range; the 16 bytes past EXTR_FLS_END_ADDRESS stay 0xFF.
         /// </summary>
-        private const uint EXTR_FLS_SIZE = 2097136;
+        private const uint EXTR_FLS_SIZE = 2097152;
 
         // 不正アドレス
         private const uint INVALID_FLS_ADDR = 0xffffffff;
@@ -76,8 +75,8 @@ namespace OBDEVIO
         private bool extrFls_motExist;
 
         /// <summary>
-        /// This holds the highest record start address seen, not the highest byte written.
-        /// makeSendData drops every block whose start address is above it.
+        /// This holds the highest byte address written. makeSendData drops every block whose
+        /// start address is above it.
         /// </summary>
         private uint intrFls_ExistAddrMax;
         private uint extrFls_ExistAddrMax;
@@ -665,9 +664,9 @@ namespace OBDEVIO
                 {
                     Array.Copy(bline, 0, this.intrFls_field, address, datasize);
                     this.intrFls_motExist = true;
-                    if (this.intrFls_ExistAddrMax < address)
+                    if (this.intrFls_ExistAddrMax < address + datasize - 1)
                     {
-                        this.intrFls_ExistAddrMax = address;
+                        this.intrFls_ExistAddrMax = (uint)(address + datasize - 1);
                     }
                 }
             }
@@ -677,9 +676,9 @@ namespace OBDEVIO
                 // smaller array.
                 Array.Copy(bline, 0, this.extrFls_field, address - EXTR_FLS_START_ADDRESS, datasize);
                 this.extrFls_motExist = true; 
-                if (this.extrFls_ExistAddrMax < address)
+                if (this.extrFls_ExistAddrMax < address + datasize - 1)
                 {
-                    this.extrFls_ExistAddrMax = address;
+                    this.extrFls_ExistAddrMax = (uint)(address + datasize - 1);
                 }
             }
         }
