@@ -47,7 +47,7 @@ namespace OBDEVIO
 
                 // Payload is 132 bytes: one command byte, a 3-byte big-endian address and 128 data
                 // bytes, so each block's data must hold at least 128 bytes.
-                byte[] data = new byte[132];
+                byte[] data = new byte[Command.WRITE_DATA_LENGTH];
                 data[0] = 0x57;
                 // Address 0x01A2B3 formats as "01a2b3" and splits into bytes 0x01, 0xA2, 0xB3;
                 // addresses above 0xFFFFFF give more than six digits and only the top six are
@@ -60,11 +60,11 @@ namespace OBDEVIO
 
                 // Frame layout is 0x02, payload length, payload, 0x03, BCC, so cmd must be at
                 // least 136 bytes.
-                cmd[0] = 0x02;
-                cmd[1] = (byte)132;
-                Array.Copy(data, 0, cmd, 2, 132);
-                cmd[134] = 0x03;
-                cmd[135] = culBcc(cmd);
+                cmd[0] = Command.CODE_STX;
+                cmd[1] = Command.WRITE_DATA_LENGTH;
+                Array.Copy(data, 0, cmd, 2, Command.WRITE_DATA_LENGTH);
+                cmd[Command.WRITE_DATA_LENGTH + 2] = Command.CODE_ETX;
+                cmd[Command.WRITE_DATA_LENGTH + 3] = culBcc(cmd);
 
                 // Remember the block just built so setLastWriteCommand can rebuild the same packet
                 // for a resend.
@@ -82,7 +82,7 @@ namespace OBDEVIO
             {
                 MotManeger.SendData e = getSendWriteData(writecmdLastIndex);
 
-                byte[] data = new byte[132];
+                byte[] data = new byte[Command.WRITE_DATA_LENGTH];
                 data[0] = 0x57;
                 String temp = e.address.ToString("x6");
                 data[1] = (byte)Int32.Parse(temp.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
@@ -90,11 +90,11 @@ namespace OBDEVIO
                 data[3] = (byte)Int32.Parse(temp.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
                 Array.Copy(e.data, 0, data, 4, 128);
 
-                cmd[0] = 0x02;
-                cmd[1] = (byte)132;
-                Array.Copy(data, 0, cmd, 2, 132);
-                cmd[134] = 0x03;
-                cmd[135] = culBcc(cmd);
+                cmd[0] = Command.CODE_STX;
+                cmd[1] = Command.WRITE_DATA_LENGTH;
+                Array.Copy(data, 0, cmd, 2, Command.WRITE_DATA_LENGTH);
+                cmd[Command.WRITE_DATA_LENGTH + 2] = Command.CODE_ETX;
+                cmd[Command.WRITE_DATA_LENGTH + 3] = culBcc(cmd);
             }
         }
 
@@ -185,10 +185,10 @@ namespace OBDEVIO
         {
             byte[] data = new byte[Command.SUM_DATA.Length];
             data[0] = 0x53;
-            cmd[0] = 0x02;
+            cmd[0] = Command.CODE_STX;
             cmd[1] = (byte)Command.SUM_DATA.Length;
             Array.Copy(data, 0, cmd, 2, Command.SUM_DATA.Length);
-            cmd[Command.SUM_DATA.Length + 2] = 0x03;
+            cmd[Command.SUM_DATA.Length + 2] = Command.CODE_ETX;
             cmd[Command.SUM_DATA.Length + 3] = culBcc(cmd);
         }
 
@@ -196,10 +196,10 @@ namespace OBDEVIO
         {
             byte[] data = new byte[Command.REV_DATA.Length];
             data[0] = 0x52;
-            cmd[0] = 0x02;
+            cmd[0] = Command.CODE_STX;
             cmd[1] = (byte)Command.REV_DATA.Length;
             Array.Copy(data, 0, cmd, 2, Command.REV_DATA.Length);
-            cmd[Command.REV_DATA.Length + 2] = 0x03;
+            cmd[Command.REV_DATA.Length + 2] = Command.CODE_ETX;
             cmd[Command.REV_DATA.Length + 3] = culBcc(cmd);
         }
 
@@ -210,15 +210,15 @@ namespace OBDEVIO
         public static byte getWriteErrCode(byte[] cmd)
         {
             if( cmd[ 2] == 0x57 && cmd[ 3] == 0x45 && cmd[ 4] == 0x52 && cmd[ 5] == 0x52 )
-                if( cmd[ 6] == 0x30 || cmd[ 6] == 0x31 || cmd[ 6] == 0x32 || cmd[ 6] == 0x33 )
+                if( cmd[ 6] == Command.CODE_WERR_ERASE || cmd[ 6] == Command.CODE_WERR_PROGRAM || cmd[ 6] == Command.CODE_WERR_RESV1 || cmd[ 6] == Command.CODE_WERR_RESV2 )
                 {
                     return cmd[ 6];
                 }
                 else
                 {
-                    return 0xff;
+                    return Command.CODE_WERR_UNDEF;
                 }
-            return 0xff;
+            return Command.CODE_WERR_UNDEF;
         }
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace OBDEVIO
             {
                 bcc = (byte)(bcc ^ data[j]);
             }
-            bcc = (byte)(bcc ^ 3);
+            bcc = (byte)(bcc ^ Command.CODE_ETX);
             return bcc;
         }
     }
