@@ -71,10 +71,10 @@ namespace OBDEVIO
         private ArrayList prog2_sendDataList;
 
         // データ領域
-        private byte[] flashA_field = new byte[(int)FLASH_A_SIZE];	// FLASH_Aの最大バイト数
-        private byte[] flashB_field = new byte[(int)FLASH_B_SIZE];	// FLASH_Bの最大バイト数
-        private byte[] prog1_field = new byte[(int)PROG_1_SIZE];	// プログラム1の最大バイト数
-        private byte[] prog2_field = new byte[(int)PROG_2_SIZE];	// プログラム2の最大バイト数
+        private byte[] flashA_field = new byte[FLASH_A_SIZE];	// FLASH_Aの最大バイト数
+        private byte[] flashB_field = new byte[FLASH_B_SIZE];	// FLASH_Bの最大バイト数
+        private byte[] prog1_field = new byte[PROG_1_SIZE];	// プログラム1の最大バイト数
+        private byte[] prog2_field = new byte[PROG_2_SIZE];	// プログラム2の最大バイト数
 
         // 各部品にプログラムがあるかどうか
         private bool flashA_motExist;
@@ -152,13 +152,11 @@ namespace OBDEVIO
             this.prog1_sendDataList = new ArrayList();
             this.prog2_sendDataList = new ArrayList();
 
-            // 4096 equals FLASH_A_SIZE and FLASH_B_SIZE. It must track those constants if they
-            // change.
-            for (int i = 0; i < 4096; i++)
+            for (int i = 0; i < FLASH_A_SIZE; i++)
             {
                 this.flashA_field[i] = 0xff;
             }
-            for (int i = 0; i < 4096; i++)
+            for (int i = 0; i < FLASH_B_SIZE; i++)
             {
                 this.flashB_field[i] = 0xff;
             }
