@@ -287,7 +287,7 @@ namespace OBDEVIO
                 else
                 {
                     // A valid non-data record must not stop the load.
-                    result = 0;
+                    result = READ_RESULT_NORMAL;
                 }
             }
 
@@ -430,16 +430,15 @@ namespace OBDEVIO
                     break;
                 // その他の場合
                 default:
-                    result = 0;
+                    result = READ_RESULT_NORMAL;
                     break;
 
             }
 
             // アドレスの範囲内であればアドレスを格納する
-            if (result == 0)
+            if (result == READ_RESULT_NORMAL)
             {
                 refAddr = address;
-                result = 0;
             }
             else
             {
@@ -467,7 +466,7 @@ namespace OBDEVIO
                 // Adding uint and int is done in long, so address + datasize - 1 cannot wrap here.
                 if ((address + datasize - 1) <= INTR_FLS_END_ADDRESS)
                 {
-                    result = 0;
+                    result = READ_RESULT_NORMAL;
                 }
                 else
                 {
@@ -479,7 +478,7 @@ namespace OBDEVIO
             {
                 if ((address + datasize - 1) <= EXTR_FLS_END_ADDRESS)
                 {
-                    result = 0;
+                    result = READ_RESULT_NORMAL;
                 }
                 else
                 {
@@ -541,7 +540,7 @@ namespace OBDEVIO
 
             if (Comparsum == sum)
             {
-                result = 0;
+                result = READ_RESULT_NORMAL;
             }
             else
             {
