@@ -24,9 +24,7 @@ public class SerialEventArgs : EventArgs
     /// <param name="len">Length of the array.</param>
     public SerialEventArgs(byte[] argbytes, int len)
     {
-        mBytes = new byte[4096];
-        // The array just allocated is replaced at once by argbytes, so the event refers to the
-        // caller's buffer and does not own a copy.
+        // The event refers to the caller's buffer and does not own a copy.
         mBytes = argbytes;
         mLength = len;
     }
@@ -39,7 +37,6 @@ public class SerialEventArgs : EventArgs
     /// <param name="bccerr">BCC error.</param>
     public SerialEventArgs(byte[] argbytes, int len, Boolean bccerr)
     {
-        mBytes = new byte[4096];
         mBytes = argbytes;
         mLength = len;
         mBccErr = bccerr;

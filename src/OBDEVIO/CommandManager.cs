@@ -166,10 +166,8 @@ namespace OBDEVIO
 
         public void setRcvdRevision( byte[] cmd)
         {
-            String temp = "";
             // The revision is the 12 ASCII bytes from offset 3 of the reply.
-            temp = System.Text.Encoding.ASCII.GetString( cmd, 3, 12);
-            revision = temp;
+            revision = System.Text.Encoding.ASCII.GetString( cmd, 3, 12);
         }
 
         public String getRcvdRevision()

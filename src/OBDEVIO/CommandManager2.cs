@@ -59,10 +59,10 @@ namespace OBDEVIO
 
                 // Frame layout is STX, length, payload, ETX, BCC, so cmd must be at least
                 // WRITE_DATA_LENGTH2 + 4 = 137 bytes long.
-                cmd[0] = (byte)Command.CODE_STX;
-                cmd[1] = (byte)Command.WRITE_DATA_LENGTH2;
+                cmd[0] = Command.CODE_STX;
+                cmd[1] = Command.WRITE_DATA_LENGTH2;
                 Array.Copy(writedata, 0, cmd, 2, Command.WRITE_DATA_LENGTH2);
-                cmd[Command.WRITE_DATA_LENGTH2 + 2] = (byte)Command.CODE_ETX;
+                cmd[Command.WRITE_DATA_LENGTH2 + 2] = Command.CODE_ETX;
                 // The BCC is computed last because culBcc reads the length byte and payload
                 // already written into cmd.
                 cmd[Command.WRITE_DATA_LENGTH2 + 3] = culBcc(cmd);
@@ -91,10 +91,10 @@ namespace OBDEVIO
                 writedata[4] = (byte)Int32.Parse(addStr.Substring(6, 2), System.Globalization.NumberStyles.HexNumber);
                 Array.Copy(sendData.data, 0, writedata, 5, 128);
 
-                cmd[0] = (byte)Command.CODE_STX;
-                cmd[1] = (byte)Command.WRITE_DATA_LENGTH2;
+                cmd[0] = Command.CODE_STX;
+                cmd[1] = Command.WRITE_DATA_LENGTH2;
                 Array.Copy(writedata, 0, cmd, 2, Command.WRITE_DATA_LENGTH2);
-                cmd[Command.WRITE_DATA_LENGTH2 + 2] = (byte)Command.CODE_ETX;
+                cmd[Command.WRITE_DATA_LENGTH2 + 2] = Command.CODE_ETX;
                 cmd[Command.WRITE_DATA_LENGTH2 + 3] = culBcc(cmd);
             }
         }
@@ -111,7 +111,7 @@ namespace OBDEVIO
             recvdIntrFlsSum = (uint)(tmpByte[0] * Math.Pow(16, 6));
             recvdIntrFlsSum = recvdIntrFlsSum + (uint)(tmpByte[1] * Math.Pow(16, 4));
             recvdIntrFlsSum = recvdIntrFlsSum + (uint)(tmpByte[2] * Math.Pow(16, 2));
-            recvdIntrFlsSum = recvdIntrFlsSum + (uint)tmpByte[3];
+            recvdIntrFlsSum = recvdIntrFlsSum + tmpByte[3];
 
             Array.Copy(cmd, 7, tmpByte, 0, 4);
             recvdExtrFlsSum = (uint)(tmpByte[0] * Math.Pow(16, 6));
@@ -135,11 +135,9 @@ namespace OBDEVIO
 
         public void setRcvdRevision(byte[] cmd)
         {
-            string ascii = "";
             // The revision is the six ASCII bytes starting at offset 3, so cmd must be at least 9
             // bytes long.
-            ascii = Encoding.ASCII.GetString(cmd, 3, 6);
-            revision = ascii;
+            revision = Encoding.ASCII.GetString(cmd, 3, 6);
         }
         public string getRcvdRevision() { return revision; }
 
@@ -151,10 +149,10 @@ namespace OBDEVIO
             // must be at least 5 bytes long.
             busyCmdData[0] = (byte)'S';
 
-            cmd[0] = (byte)Command.CODE_STX;
+            cmd[0] = Command.CODE_STX;
             cmd[1] = (byte)Command.SUM_DATA.Length;
             Array.Copy(busyCmdData, 0, cmd, 2, Command.SUM_DATA.Length);
-            cmd[Command.SUM_DATA.Length + 2] = (byte)Command.CODE_ETX;
+            cmd[Command.SUM_DATA.Length + 2] = Command.CODE_ETX;
             cmd[Command.SUM_DATA.Length + 3] = culBcc(cmd);
         }
 
@@ -165,10 +163,10 @@ namespace OBDEVIO
             // Same one-byte frame as the checksum request, with 'R' as the command byte.
             busyCmdData[0] = (byte)'R';
 
-            cmd[0] = (byte)Command.CODE_STX;
+            cmd[0] = Command.CODE_STX;
             cmd[1] = (byte)Command.REV_DATA.Length;
             Array.Copy(busyCmdData, 0, cmd, 2, Command.REV_DATA.Length);
-            cmd[Command.REV_DATA.Length + 2] = (byte)Command.CODE_ETX;
+            cmd[Command.REV_DATA.Length + 2] = Command.CODE_ETX;
             cmd[Command.REV_DATA.Length + 3] = culBcc(cmd);
         }
 
