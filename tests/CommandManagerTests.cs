@@ -93,18 +93,18 @@ namespace OBDEVIO.Tests
 
             manager.setRcvdCheckSum(reply(a, 0, 0, 0));
             Assert.Equal(a, manager.getRecvdCheckSumFlashA());
-            Assert.False(manager.getCehckSumresultError());
+            Assert.False(manager.getCheckSumResultError());
             manager.setRcvdCheckSum(reply(a + 1, 0, 0, 0));
-            Assert.True(manager.getCehckSumresultError());
+            Assert.True(manager.getCheckSumResultError());
 
             CommandManager2 manager2 = new CommandManager2(MotFile.write(MotFile.record(3, 0xA0000000, MotFile.data(16, 1))));
             Assert.True(manager2.loadMotFile() >= 0);
             uint extr = manager2.getExtrFlsCheckSum();
             manager2.setRcvdCheckSum(reply(12345, extr));
             Assert.Equal(extr, manager2.getRecvdCheckSumExtrFls());
-            Assert.False(manager2.getCehckSumresultError());
+            Assert.False(manager2.getCheckSumResultError());
             manager2.setRcvdCheckSum(reply(0, extr - 1));
-            Assert.True(manager2.getCehckSumresultError());
+            Assert.True(manager2.getCheckSumResultError());
         }
 
         [Fact]

@@ -151,7 +151,7 @@ namespace OBDEVIO
         /// True when any loaded image's checksum differs from the device's; images that are not
         /// loaded are never compared.
         /// </summary>
-        public bool getCehckSumresultError()
+        public bool getCheckSumResultError()
         {
             if( ((recvdFlashASum != getFlashACheckSum()) && getFlashAMotExist()) 
                 || ((recvdFlashBSum != getFlashBCheckSum() && getFlashBMotExist() ))

@@ -124,7 +124,7 @@ namespace OBDEVIO
         //受信上位フラッシュチェックサムを取得
         public uint getRecvdCheckSumExtrFls() { return recvdExtrFlsSum; }
 
-        public bool getCehckSumresultError()
+        public bool getCheckSumResultError()
         {
             // A mismatch counts only when getIntrFlsMotExist reports data for that flash, so the
             // sum for an area with no data is ignored.

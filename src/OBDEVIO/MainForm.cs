@@ -190,14 +190,14 @@ namespace OBDEVIO
                         + " FLASH_B: " + cmdManager.getRecvdCheckSumFlashB().ToString("X8")
                         + " program 1: " + cmdManager.getRecvdCheckSumProgram1().ToString("X8")
                         + " program 2: " + cmdManager.getRecvdCheckSumProgram2().ToString("X8"));
-                    sumErr = cmdManager.getCehckSumresultError();
+                    sumErr = cmdManager.getCheckSumResultError();
                 }
                 else
                 {
                     cmdManager2.setRcvdCheckSum(cmd);
                     addLog("device sum internal flash: " + cmdManager2.getRecvdCheckSumIntrFls().ToString("X8")
                         + " external flash: " + cmdManager2.getRecvdCheckSumExtrFls().ToString("X8"));
-                    sumErr = cmdManager2.getCehckSumresultError();
+                    sumErr = cmdManager2.getCheckSumResultError();
                 }
                 addLog(sumErr ? "checksum NG" : "checksum OK");
                 CommandManager.setRevisionCommand(ref sendCmd);
