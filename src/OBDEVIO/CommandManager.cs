@@ -43,7 +43,7 @@ namespace OBDEVIO
             // sent as a write command.
             if (getAllSendDataNum() > 0)
             {
-                MotManeger.SendData e = getSendWriteData(writecmdIndex);
+                MotManeger.SendData sendData = getSendWriteData(writecmdIndex);
 
                 // Payload is 132 bytes: one command byte, a 3-byte big-endian address and 128 data
                 // bytes, so each block's data must hold at least 128 bytes.
@@ -52,11 +52,11 @@ namespace OBDEVIO
                 // Address 0x01A2B3 formats as "01a2b3" and splits into bytes 0x01, 0xA2, 0xB3;
                 // addresses above 0xFFFFFF give more than six digits and only the top six are
                 // used.
-                String temp = e.address.ToString("x6");
+                String temp = sendData.address.ToString("x6");
                 data[1] = (byte)Int32.Parse(temp.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
                 data[2] = (byte)Int32.Parse(temp.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
                 data[3] = (byte)Int32.Parse(temp.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
-                Array.Copy(e.data, 0, data, 4, 128);
+                Array.Copy(sendData.data, 0, data, 4, 128);
 
                 // Frame layout is 0x02, payload length, payload, 0x03, BCC, so cmd must be at
                 // least 136 bytes.
@@ -80,15 +80,15 @@ namespace OBDEVIO
         {
             if (getAllSendDataNum() > 0)
             {
-                MotManeger.SendData e = getSendWriteData(writecmdLastIndex);
+                MotManeger.SendData sendData = getSendWriteData(writecmdLastIndex);
 
                 byte[] data = new byte[Command.WRITE_DATA_LENGTH];
                 data[0] = 0x57;
-                String temp = e.address.ToString("x6");
+                String temp = sendData.address.ToString("x6");
                 data[1] = (byte)Int32.Parse(temp.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
                 data[2] = (byte)Int32.Parse(temp.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
                 data[3] = (byte)Int32.Parse(temp.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
-                Array.Copy(e.data, 0, data, 4, 128);
+                Array.Copy(sendData.data, 0, data, 4, 128);
 
                 cmd[0] = Command.CODE_STX;
                 cmd[1] = Command.WRITE_DATA_LENGTH;

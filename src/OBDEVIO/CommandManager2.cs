@@ -144,14 +144,14 @@ namespace OBDEVIO
         //Set checksum obtainment command
         public static void setChecksumCommand(ref byte[] cmd)
         {
-            byte[] busyCmdData = new byte[Command.SUM_DATA.Length];
-            // The payload is one byte, 'S', because busyCmdData has the length of SUM_DATA; cmd
+            byte[] cmdData = new byte[Command.SUM_DATA.Length];
+            // The payload is one byte, 'S', because cmdData has the length of SUM_DATA; cmd
             // must be at least 5 bytes long.
-            busyCmdData[0] = (byte)'S';
+            cmdData[0] = (byte)'S';
 
             cmd[0] = Command.CODE_STX;
             cmd[1] = (byte)Command.SUM_DATA.Length;
-            Array.Copy(busyCmdData, 0, cmd, 2, Command.SUM_DATA.Length);
+            Array.Copy(cmdData, 0, cmd, 2, Command.SUM_DATA.Length);
             cmd[Command.SUM_DATA.Length + 2] = Command.CODE_ETX;
             cmd[Command.SUM_DATA.Length + 3] = culBcc(cmd);
         }
@@ -159,13 +159,13 @@ namespace OBDEVIO
         //Set revison check command
         public static void setRevisionCommand(ref byte[] cmd)
         {
-            byte[] busyCmdData = new byte[Command.REV_DATA.Length];
+            byte[] cmdData = new byte[Command.REV_DATA.Length];
             // Same one-byte frame as the checksum request, with 'R' as the command byte.
-            busyCmdData[0] = (byte)'R';
+            cmdData[0] = (byte)'R';
 
             cmd[0] = Command.CODE_STX;
             cmd[1] = (byte)Command.REV_DATA.Length;
-            Array.Copy(busyCmdData, 0, cmd, 2, Command.REV_DATA.Length);
+            Array.Copy(cmdData, 0, cmd, 2, Command.REV_DATA.Length);
             cmd[Command.REV_DATA.Length + 2] = Command.CODE_ETX;
             cmd[Command.REV_DATA.Length + 3] = culBcc(cmd);
         }
